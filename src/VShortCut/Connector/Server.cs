@@ -19,7 +19,6 @@ namespace VShortCut.Connector {
 			var h = (HttpRequest)req;
 			if (!h.Ready) return null;
 			try {
-				var p = h.Parameters;
 				var st = h["status"];
 				if (st != null) {
 					const string fmt = "yyyy-MM-dd HH:mm:ss";
@@ -27,15 +26,14 @@ namespace VShortCut.Connector {
 						Status = "HTTP/1.1 500 Internal Server Error\r\n"
 					};
 				}
-				var version = h["version"];
+				var version = h[Client.VersionArgName];
 				if (version == null) {
 					return new HttpResponse("unauthorized/invalid call", HttpCompressionModes.None);
 				}
 				if (DateTime.TryParseExact(version, Client.TimeStampFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime waitFrom)) {
 					Manager.WaitForUpdate(waitFrom);
 				}
-				var hr = new HttpResponse(Manager.GetJsonForList(), HttpCompressionModes.None) { ContentType = "application/json" };
-				return hr;				
+				return new HttpResponse(Manager.GetJsonForList(), HttpCompressionModes.None) { ContentType = "application/json" };
 			} catch (Exception xc) {
 				Trace.WriteLine("error handling request: " + xc.Message);
 				return new HttpResponse {
