@@ -110,10 +110,9 @@ namespace VShortCut.Connector {
 		public static bool Poll() {
 			try {
 				lock (LockObject) {
-					var s = Instance;
 					var today = DateTime.Today;
 					var started = today.AddDays(-DaysInThePast);
-					var p = s.GetPersonsByDate(started, today);
+					var p = Instance.GetPersonsByDate(started, today);
 					if (p != null) {
 						if (ArraysDiffer(List, p)) {
 							_List = p;
