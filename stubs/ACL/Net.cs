@@ -65,7 +65,7 @@ namespace ACL.Net {
 	public class HttpRequest : ProtocolRequest {
 		public bool Ready => Received.ToString().Contains("\r\n\r\n");
 
-		public Dictionary<string, string> Parameters {
+		Dictionary<string, string> Parameters {
 			get {
 				var result = new Dictionary<string, string>();
 				var target = Received.ToString().Split(' ', 3)[1];
